@@ -4,7 +4,6 @@ using System.Runtime.InteropServices;
 using System.Diagnostics;
 using System.Net;
 using FluentFTP;
-using AutoUpdaterDotNET;
 
 namespace ZaldeRix
 {
