@@ -153,7 +153,7 @@ namespace ZaldeRix
             if (Control.ModifierKeys == Keys.Control)
             {
 
-                if (e.KeyData == Keys.D1)
+                if (e.KeyCode == Keys.D1)
                 {
                     var passedForm =
                         Application.OpenForms.OfType<Form>().Where(pre => pre.Name == "ZaldeRix")
@@ -179,7 +179,7 @@ namespace ZaldeRix
 
                     }
                 }
-                if (e.KeyData == Keys.J)
+                if (e.KeyCode == Keys.J)
                 {
 
                     if (webView22.CoreWebView2.IsDefaultDownloadDialogOpen)
@@ -724,6 +724,10 @@ namespace ZaldeRix
                         if (Program.internet == true)
                         {
                             webView22.CoreWebView2.ExecuteScriptAsync("$('#btnCerrarNet').click()");
+                        }
+                        else
+                        {
+                            salir_borrar_profile();
                         }
 
                     }

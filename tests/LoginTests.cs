@@ -1,3 +1,6 @@
+using System;
+using System.Diagnostics;
+using System.Threading;
 using System.Windows.Forms;
 using Xunit;
 
@@ -5,6 +8,30 @@ namespace ZaldeRix.Tests
 {
     public class LoginTests
     {
+        [Fact]
+        public void ArrancarMuestraLaVentanaLogin()
+        {
+            Process programa = Process.Start(new ProcessStartInfo("mono", "ZaldeRix.exe") { UseShellExecute = false });
+            try
+            {
+                bool visible = false;
+                for (int i = 0; i < 60 && !visible; i++)
+                {
+                    Thread.Sleep(500);
+                    Process buscar = Process.Start(new ProcessStartInfo("xdotool", "search --onlyvisible --name ^ZaldeRix$") { UseShellExecute = false, RedirectStandardOutput = true });
+                    buscar.StandardOutput.ReadToEnd();
+                    buscar.WaitForExit();
+                    visible = buscar.ExitCode == 0;
+                }
+                Assert.True(visible);
+                Assert.False(programa.HasExited);
+            }
+            finally
+            {
+                programa.Kill();
+            }
+        }
+
         [Fact]
         public void EntrarAbreZaldeRixConElUsuarioYLaContrasena()
         {

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Concurrent;
 using System.Diagnostics;
 using System.Linq;
+using System.Reflection;
 using System.Runtime.ExceptionServices;
 using System.Threading;
 using System.Windows.Forms;
@@ -63,6 +64,12 @@ namespace ZaldeRix.Tests
                 }
             };
             temporizador.Start();
+        }
+
+        // Texto del MessageBox de Mono (campo privado de su formulario).
+        public static string Texto(Form dialogo)
+        {
+            return (string)dialogo.GetType().GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(dialogo);
         }
 
         static void Cerrar()

@@ -1,0 +1,213 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Windows.Forms;
+using Microsoft.Web.WebView2.WinForms;
+using Xunit;
+
+namespace ZaldeRix.Tests
+{
+    public class VentanasTests
+    {
+        static ZaldeRix AbrirPrincipal()
+        {
+            ZaldeRix principal = new ZaldeRix();
+            principal.Show();
+            Ui.Esperar();
+            return principal;
+        }
+
+        static ZaldeRix2 AbrirZaldeRix2()
+        {
+            Program.cierreDirecotZaldeRix2 = "no";
+            ZaldeRix2 segunda = new ZaldeRix2();
+            segunda.Show();
+            Ui.Esperar();
+            return segunda;
+        }
+
+        // Pulsa teclas de verdad (xdotool) en la línea del WebView2, como el usuario.
+        static void Teclas(WebView2 webView, string teclas)
+        {
+            System.Drawing.Point punto = webView.PointToScreen(new System.Drawing.Point(20, 8));
+            Process.Start("xdotool", string.Format("mousemove {0} {1} click 1 key {2}", punto.X, punto.Y, teclas)).WaitForExit();
+            Ui.Esperar(600);
+        }
+
+        [Fact]
+        public void MensajeNetAgendaAbreLaAgendaYDespuesLaEnfoca()
+        {
+            Ui.Run(() =>
+            {
+                AbrirPrincipal();
+                ZaldeRix.webView21.Actuar("{\"key\":\"net_agenda\",\"Url\":\"https://app.accounting.example/agenda\"}");
+                Ui.Esperar();
+                Form agenda = Application.OpenForms["Agenda"];
+                Assert.Equal("https://app.accounting.example/agenda", agenda.Controls.OfType<WebView2>().Single().Source.AbsoluteUri);
+
+                ZaldeRix.webView21.Focus();
+                ZaldeRix.webView21.Actuar("{\"key\":\"net_agenda\",\"Url\":\"https://app.accounting.example/agenda\"}");
+                Ui.Esperar();
+                Assert.Single(Application.OpenForms.Cast<Form>(), f => f.Name == "Agenda");
+                Assert.True(agenda.ContainsFocus);
+            });
+        }
+
+        [Fact]
+        public void MensajeNetVariablesMuestraLasVariables()
+        {
+            Ui.Run(() =>
+            {
+                AbrirPrincipal();
+                Program.admin_estate_id = "7";
+                string texto = null;
+                Ui.Contestar(dialogo => { texto = Ui.Texto(dialogo); dialogo.DialogResult = DialogResult.OK; });
+                ZaldeRix.webView21.Actuar("{\"key\":\"net_variables\"}");
+                Assert.Contains("version: 61.106", texto);
+                Assert.Contains("admin_estate_id: 7", texto);
+            });
+        }
+
+        [Fact]
+        public void AccesoDenegadoVaAlLogoutYBorraElPerfil()
+        {
+            Ui.Run(() =>
+            {
+                AbrirPrincipal();
+                string perfil = ZaldeRix.webView21.CoreWebView2.Environment.UserDataFolder;
+                List<string> navegaciones = new List<string>();
+                ZaldeRix.webView21.NavigationStarting += (s, e) => navegaciones.Add(e.Uri);
+                ZaldeRix.webView21.Actuar("https://app.accounting.example/usermgmt/Users/accessDenied");
+                Ui.Esperar();
+                Assert.Contains("https://app.accounting.example/logout/", navegaciones);
+                Assert.False(Directory.Exists(perfil));
+            });
+        }
+
+        [Fact]
+        public void DireccionDeSalidaCierraZaldeRix2YBorraSuPerfil()
+        {
+            Ui.Run(() =>
+            {
+                ZaldeRix2 segunda = AbrirZaldeRix2();
+                string perfil = ZaldeRix2.webView22.CoreWebView2.Environment.UserDataFolder;
+                ZaldeRix2.webView22.Actuar("https://main.example/");
+                Ui.Esperar();
+                Assert.False(Directory.Exists(perfil));
+                Assert.True(segunda.IsDisposed);
+            });
+        }
+
+        [Fact]
+        public void DescargaSeGuardaDondeSeEligeOSeCancela()
+        {
+            Ui.Run(() =>
+            {
+                AbrirPrincipal();
+                string carpeta = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString());
+                Directory.CreateDirectory(carpeta);
+                string origen = Path.Combine(carpeta, "informe.txt");
+                File.WriteAllText(origen, "balance");
+                string elegido = Path.Combine(carpeta, "guardado.txt");
+
+                Ui.Contestar(dialogo =>
+                {
+                    dialogo.Controls.OfType<ComboBox>().Single(c => c.Text == "informe.txt").Text = elegido;
+                    dialogo.Controls.OfType<Button>().Single(b => b.Text == "Save").PerformClick();
+                });
+                ZaldeRix.webView21.Actuar(new Uri(origen).AbsoluteUri);
+                Ui.Esperar();
+                Assert.Equal("balance", File.ReadAllText(elegido));
+
+                string descargas = Path.Combine(Syroot.Windows.IO.KnownFolders.Downloads.Path, "cancelado.txt");
+                File.WriteAllText(Path.Combine(carpeta, "cancelado.txt"), "no");
+                Ui.Contestar(dialogo => dialogo.DialogResult = DialogResult.Cancel);
+                ZaldeRix.webView21.Actuar(new Uri(Path.Combine(carpeta, "cancelado.txt")).AbsoluteUri);
+                Ui.Esperar();
+                Assert.False(File.Exists(descargas));
+                Directory.Delete(carpeta, true);
+            });
+        }
+
+        [Fact]
+        public void CtrlJAbreYCierraLaListaDeDescargas()
+        {
+            Ui.Run(() =>
+            {
+                AbrirPrincipal();
+                Teclas(ZaldeRix.webView21, "ctrl+j");
+                Assert.True(ZaldeRix.webView21.CoreWebView2.IsDefaultDownloadDialogOpen);
+                Teclas(ZaldeRix.webView21, "ctrl+j");
+                Assert.False(ZaldeRix.webView21.CoreWebView2.IsDefaultDownloadDialogOpen);
+            });
+        }
+
+        [Fact]
+        public void Ctrl2AbreZaldeRix2YCtrl1VuelveAZaldeRix()
+        {
+            Ui.Run(() =>
+            {
+                ZaldeRix principal = AbrirPrincipal();
+                Teclas(ZaldeRix.webView21, "ctrl+2");
+                Assert.NotNull(Application.OpenForms["ZaldeRix2"]);
+                Assert.StartsWith("https://app.example/net/LoginGet?", ZaldeRix2.webView22.Source.AbsoluteUri);
+                Assert.False(principal.ContainsFocus);
+
+                Teclas(ZaldeRix2.webView22, "ctrl+1");
+                Assert.True(principal.ContainsFocus);
+            });
+        }
+
+        [Fact]
+        public void CerrarSinConexionPreguntaYConSiBorraElPerfil()
+        {
+            Ui.Run(() =>
+            {
+                ZaldeRix principal = AbrirPrincipal();
+                ZaldeRix2 segunda = AbrirZaldeRix2();
+                string perfil2 = ZaldeRix2.webView22.CoreWebView2.Environment.UserDataFolder;
+
+                Ui.Contestar(dialogo => dialogo.DialogResult = DialogResult.No);
+                segunda.Close();
+                Ui.Esperar();
+                Assert.False(segunda.IsDisposed);
+
+                Ui.Contestar(dialogo => dialogo.DialogResult = DialogResult.Yes);
+                segunda.Close();
+                Ui.Esperar();
+                Assert.True(segunda.IsDisposed);
+                Assert.False(Directory.Exists(perfil2));
+
+                string perfil = ZaldeRix.webView21.CoreWebView2.Environment.UserDataFolder;
+                Ui.Contestar(dialogo => dialogo.DialogResult = DialogResult.Yes);
+                principal.Close();
+                Ui.Esperar();
+                Assert.False(Directory.Exists(perfil));
+            });
+        }
+
+        [Fact]
+        public void ZaldeRix2EscribeElEnlaceDeBtndownload()
+        {
+            Ui.Run(() =>
+            {
+                AbrirZaldeRix2();
+                TextWriter salida = Console.Out;
+                StringWriter escrito = new StringWriter();
+                Console.SetOut(escrito);
+                try
+                {
+                    ZaldeRix2.webView22.Actuar("{\"key\":\"btndownload\",\"Value\":\"https://app.example/tmp/factura.pdf\"}");
+                    ZaldeRix2.webView22.Actuar("{\"key\":\"btnpdf\",\"Value\":\"https://app.example/tmp/otra.pdf\"}");
+                }
+                finally
+                {
+                    Console.SetOut(salida);
+                }
+                Assert.Equal("https://app.example/tmp/factura.pdf" + Environment.NewLine, escrito.ToString());
+            });
+        }
+    }
+}
