@@ -5,7 +5,7 @@
 set -euo pipefail
 raiz=$(cd "$(dirname "$0")" && pwd)
 estado=$raiz/.run
-export MONO_IOMAP=all MONO_WINFORMS_XIM_STYLE=disabled
+export MONO_WINFORMS_XIM_STYLE=disabled
 
 case "${1:-}" in
     start) proyecto=src/ZaldeRix.csproj; carpeta=src/bin/Debug/net48 ;;
