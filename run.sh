@@ -14,8 +14,8 @@ case "${1:-}" in
 esac
 dotnet build "$raiz/$proyecto" -nologo -v quiet
 
-# El almacén de certificados del usuario: en Windows siempre existe, en Mono hay que crearlo.
-mkdir -p "$HOME/.config/.mono/certs/MY"
+# El almacén de certificados del usuario y la carpeta Descargas: en Windows siempre existen, aquí hay que crearlos.
+mkdir -p "$HOME/.config/.mono/certs/MY" "$HOME/Downloads"
 
 # CA local y certificado de los hosts del servidor sustituto; Mono confía en la CA.
 mkdir -p "$estado/servidor"

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Windows.Forms;
 using Microsoft.Web.WebView2.WinForms;
 using Xunit;
@@ -157,6 +158,60 @@ namespace ZaldeRix.Tests
 
                 Teclas(ZaldeRix2.webView22, "ctrl+1");
                 Assert.True(principal.ContainsFocus);
+            });
+        }
+
+        // Lo que Windows manda a WndProc: el menú de sistema (WM_SYSCOMMAND) y el aviso de una segunda instancia.
+        static void Mensaje(Form ventana, int msg, int wparam)
+        {
+            typeof(Control).GetMethod("WndProc", BindingFlags.NonPublic | BindingFlags.Instance)
+                .Invoke(ventana, new object[] { Message.Create(ventana.Handle, msg, (IntPtr)wparam, IntPtr.Zero) });
+            Ui.Esperar();
+        }
+
+        [Fact]
+        public void MenuDeSistemaYAvisoDeSegundaInstancia()
+        {
+            Ui.Run(() =>
+            {
+                ZaldeRix principal = AbrirPrincipal();
+                Mensaje(principal, 0x112, 2);
+                Assert.True(ZaldeRix.webView21.CoreWebView2.IsDefaultDownloadDialogOpen);
+                Mensaje(principal, 0x112, 1);
+                Form segunda = Application.OpenForms["ZaldeRix2"];
+                Assert.True(segunda.ContainsFocus);
+
+                Mensaje(segunda, 0x112, 1);
+                Assert.True(principal.ContainsFocus);
+                segunda.Focus();
+                Mensaje(principal, Program.RegisterWindowMessage("WM_MI_MENSAJE"), 0);
+                Assert.True(principal.ContainsFocus);
+            });
+        }
+
+        [Fact]
+        public void CerrarConConexionPulsaElBotonDeCerrarDeLaPagina()
+        {
+            Ui.Run(() =>
+            {
+                ZaldeRix principal = AbrirPrincipal();
+                TextWriter salida = Console.Out;
+                StringWriter escrito = new StringWriter();
+                Console.SetOut(escrito);
+                Program.internet = true;
+                try
+                {
+                    Ui.Contestar(dialogo => dialogo.DialogResult = DialogResult.Yes);
+                    principal.Close();
+                    Ui.Esperar();
+                }
+                finally
+                {
+                    Program.internet = false;
+                    Console.SetOut(salida);
+                }
+                Assert.Contains("$('#btnCerrarNet').click()", escrito.ToString());
+                Assert.False(principal.IsDisposed);
             });
         }
 

@@ -91,7 +91,7 @@ namespace Microsoft.Web.WebView2.WinForms
 
         private void Navegar(Uri direccion)
         {
-            CoreWebView2NavigationStartingEventArgs args = new CoreWebView2NavigationStartingEventArgs(direccion.ToString());
+            CoreWebView2NavigationStartingEventArgs args = new CoreWebView2NavigationStartingEventArgs(direccion.AbsoluteUri);
             NavigationStarting?.Invoke(this, args);
             if (args.Cancel || IsDisposed)
                 return;
