@@ -8,8 +8,8 @@ estado=$raiz/.run
 export MONO_WINFORMS_XIM_STYLE=disabled
 
 case "${1:-}" in
-    start) proyecto=src/ZaldeRix.csproj; carpeta=src/bin/Debug/net48 ;;
-    test) proyecto=tests/ZaldeRix.Tests.csproj; carpeta=tests/bin/Debug/net48 ;;
+    start) proyecto=src/ZaldeRix.csproj; carpeta=src/bin/Debug/net48; servidor=$estado/servidor ;;
+    test) proyecto=tests/ZaldeRix.Tests.csproj; carpeta=tests/bin/Debug/net48; servidor=$estado/pruebas; rm -rf "$servidor" ;;
     *) echo "uso: $0 start|test" >&2; exit 2 ;;
 esac
 dotnet build "$raiz/$proyecto" -nologo -v quiet
@@ -18,7 +18,7 @@ dotnet build "$raiz/$proyecto" -nologo -v quiet
 mkdir -p "$HOME/.config/.mono/certs/MY" "$HOME/Downloads"
 
 # CA local y certificado de los hosts del servidor sustituto; Mono confía en la CA.
-mkdir -p "$estado/servidor"
+mkdir -p "$servidor"
 if [ ! -s "$estado/servidor.pem" ]; then
     openssl req -x509 -newkey rsa:2048 -nodes -days 3650 -subj "/CN=ZaldeRix CA local" \
         -keyout "$estado/ca.key" -out "$estado/ca.crt" 2>/dev/null
@@ -34,7 +34,7 @@ cert-sync --quiet --user "$estado/ca.crt"
 procesos=""
 trap 'kill $procesos 2>/dev/null || true' EXIT
 rm -f "$estado/puerto" "$estado/pantalla"
-python3 "$raiz/stubs/server/server.py" "$estado/servidor" "$estado/servidor.pem" "$estado/servidor.key" "$estado/puerto" &
+python3 "$raiz/stubs/server/server.py" "$servidor" "$estado/servidor.pem" "$estado/servidor.key" "$estado/puerto" &
 procesos="$procesos $!"
 if [ -z "${DISPLAY:-}" ]; then
     Xvfb -displayfd 3 -screen 0 1280x800x24 3>"$estado/pantalla" 2>/dev/null &
@@ -44,7 +44,7 @@ if [ -z "${DISPLAY:-}" ]; then
 fi
 while [ ! -s "$estado/puerto" ]; do sleep 0.1; done
 export http_proxy="http://127.0.0.1:$(cat "$estado/puerto")" https_proxy="http://127.0.0.1:$(cat "$estado/puerto")"
-export ZALDERIX_SERVIDOR="$estado/servidor"
+export ZALDERIX_SERVIDOR="$servidor"
 
 cd "$raiz/$carpeta"
 if [ "$1" = start ]; then
