@@ -17,10 +17,11 @@ dotnet build "$raiz/$proyecto" -nologo -v quiet
 # El almacén de certificados del usuario y la carpeta Descargas: en Windows siempre existen, aquí hay que crearlos.
 mkdir -p "$HOME/.config/.mono/certs/MY" "$HOME/Downloads"
 
-# CA local y certificado de los hosts del servidor sustituto; Mono confía en la CA.
+# CA local (un nombre nuevo cada vez: Mono guarda las CA de confianza por nombre) y certificado de los hosts
+# del servidor sustituto; Mono confía en la CA.
 mkdir -p "$servidor"
 if [ ! -s "$estado/servidor.pem" ]; then
-    openssl req -x509 -newkey rsa:2048 -nodes -days 3650 -subj "/CN=ZaldeRix CA local" \
+    openssl req -x509 -newkey rsa:2048 -nodes -days 3650 -subj "/CN=ZaldeRix CA local $(date +%s)-$$" \
         -keyout "$estado/ca.key" -out "$estado/ca.crt" 2>/dev/null
     openssl req -newkey rsa:2048 -nodes -subj "/CN=app.accounting.example" \
         -keyout "$estado/servidor.key" -out "$estado/servidor.csr" 2>/dev/null
