@@ -4,7 +4,6 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using System.Linq;
 using System.Threading.Tasks;
 
 namespace Microsoft.Web.WebView2.Core
@@ -53,8 +52,15 @@ namespace Microsoft.Web.WebView2.Core
 
         private static List<int> Numeros(string version)
         {
-            int n = 0;
-            return version.Split('.').TakeWhile(parte => int.TryParse(parte, out n)).Select(int.Parse).ToList();
+            List<int> numeros = new List<int>();
+            int numero;
+            foreach (string parte in version.Split('.'))
+            {
+                if (!int.TryParse(parte, out numero))
+                    break;
+                numeros.Add(numero);
+            }
+            return numeros;
         }
 
         public static Task<CoreWebView2Environment> CreateAsync(string browserExecutableFolder = null,
