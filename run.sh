@@ -44,7 +44,8 @@ if [ -z "${DISPLAY:-}" ]; then
     export DISPLAY=":$(cat "$estado/pantalla")"
 fi
 while [ ! -s "$estado/puerto" ]; do sleep 0.1; done
-export http_proxy="http://127.0.0.1:$(cat "$estado/puerto")" https_proxy="http://127.0.0.1:$(cat "$estado/puerto")"
+proxy="http://127.0.0.1:$(cat "$estado/puerto")"
+export http_proxy="$proxy" https_proxy="$proxy"
 export ZALDERIX_SERVIDOR="$servidor"
 
 cd "$raiz/$carpeta"
