@@ -107,6 +107,7 @@ namespace ZaldeRix
                     MessageBox.Show("WebView2 no instalado en este Pc, no se puede iniciar ZaldeRix.");
                     // La edición de Webview2 Runtime no esta instalada en el ordenador, no es posible iniciar la aplicación, cerramos la aplicación.
                     Application.Exit();
+                    return;
                 }
             }
 
@@ -132,6 +133,7 @@ namespace ZaldeRix
             {
                 MessageBox.Show(ev.ToString());
                 Application.Exit();
+                return;
             }
             Console.WriteLine("userDataFolder1: " + Program.userDataFolder1);
 
@@ -182,7 +184,8 @@ namespace ZaldeRix
                         }
                         catch
                         {
-                            MessageBox.Show("No se puede realizar la descarga, el fichero " + ruta + " ya ha sido descargado anteriormente y está siendo bloqueado por otro programa, cierre el programa que está utilizando este fichero o guárdelo con otro nombre, e intente de nuevo la descarga.");
+                            args.Cancel = true;
+                            MessageBox.Show("No se puede realizar la descarga, el fichero " + saveFileDialog1.FileName + " ya ha sido descargado anteriormente y está siendo bloqueado por otro programa, cierre el programa que está utilizando este fichero o guárdelo con otro nombre, e intente de nuevo la descarga.");
                         }
                     }
                     else
@@ -343,7 +346,7 @@ namespace ZaldeRix
 
                     ProcessStartInfo startInfo = new ProcessStartInfo();
                     startInfo.UseShellExecute = false;
-                    startInfo.Arguments = Admin_estate_id + " " + file + " " + pass_file + " " + url + " " + Cn;
+                    startInfo.Arguments = ZaldeRix2.QuoteArgument(Admin_estate_id) + " " + ZaldeRix2.QuoteArgument(file) + " " + ZaldeRix2.QuoteArgument(pass_file) + " " + ZaldeRix2.QuoteArgument(url) + " " + ZaldeRix2.QuoteArgument(Cn);
                     startInfo.CreateNoWindow = true;
                     startInfo.WindowStyle = ProcessWindowStyle.Hidden;
                     startInfo.FileName = @"C:\Alsanex\UkcBox\UkcBox.exe";
@@ -723,7 +726,7 @@ namespace ZaldeRix
                     e.Cancel = true;
                 }
             }
-            else
+            else if (e.CloseReason != CloseReason.ApplicationExitCall && e.CloseReason != CloseReason.WindowsShutDown)
             {
                 e.Cancel = true;
             }

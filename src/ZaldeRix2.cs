@@ -220,7 +220,7 @@ namespace ZaldeRix
 
         }
 
-        private static string QuoteArgument(string value)
+        internal static string QuoteArgument(string value)
         {
             StringBuilder quoted = new StringBuilder("\"");
             int backslashes = 0;
@@ -563,6 +563,7 @@ namespace ZaldeRix
             }
             catch (Exception)
             {
+                Program.cierreDirecotZaldeRix2 = "si";
                 this.Close();
             }
         }
@@ -618,7 +619,8 @@ namespace ZaldeRix
                         }
                         catch
                         {
-                            MessageBox.Show("No se puede realizar la descarga, el fichero " + filePath + " ya ha sido descargado anteriormente y está siendo bloqueado por otro programa, cierre el programa que está utilizando este fichero o guárdelo con otro nombre, e intente de nuevo la descarga.");
+                            args.Cancel = true;
+                            MessageBox.Show("No se puede realizar la descarga, el fichero " + saveFileDialog.FileName + " ya ha sido descargado anteriormente y está siendo bloqueado por otro programa, cierre el programa que está utilizando este fichero o guárdelo con otro nombre, e intente de nuevo la descarga.");
 
                         }
 
@@ -662,22 +664,27 @@ namespace ZaldeRix
             {
                 store.Close();
                 string pathString = "C:\\Alsanex\\" + "\\_Certificados_pfx\\";
+                string pathFile = Path.GetFullPath(Path.Combine(pathString, file));
+                if (!string.Equals(Path.GetDirectoryName(pathFile), Path.GetFullPath(pathString).TrimEnd(Path.DirectorySeparatorChar), StringComparison.OrdinalIgnoreCase))
+                {
+                    return "Certificado " + id + " con Sn: " + sn + " no se ha podido instalar en este equipo, el nombre del fichero no es válido.";
+                }
                 if (!System.IO.Directory.Exists(pathString))
                 {
                     System.IO.Directory.CreateDirectory(pathString);
                 }
                 var client = new WebClient();
 
-                string url = "http://app.example/tmp_cer/";
-                client.DownloadFile(url + admin_estate_id + "_" + file, "C:\\Alsanex\\" + "\\_Certificados_pfx\\" + file);
+                string url = "https://app.example/tmp_cer/";
+                client.DownloadFile(url + admin_estate_id + "_" + file, pathFile);
 
-                X509Certificate2 certificate_find = new X509Certificate2("C:\\Alsanex\\" + "\\_Certificados_pfx\\" + file, pass_file, X509KeyStorageFlags.Exportable | X509KeyStorageFlags.PersistKeySet);
+                X509Certificate2 certificate_find = new X509Certificate2(pathFile, pass_file, X509KeyStorageFlags.Exportable | X509KeyStorageFlags.PersistKeySet);
 
                 X509Store store2 = new X509Store(StoreLocation.CurrentUser);
                 store2.Open(OpenFlags.ReadWrite);
                 store2.Add(certificate_find);
                 store2.Close();
-                System.IO.File.Delete("C:\\Alsanex\\" + "\\_Certificados_pfx\\" + file);
+                System.IO.File.Delete(pathFile);
                 return "Certificado " + id + " con Sn: " + sn + " se há instalado correctamente en este equipo";
             }
 
@@ -736,7 +743,7 @@ namespace ZaldeRix
                         e.Cancel = true;
                     }
                 }
-                else
+                else if (e.CloseReason != CloseReason.ApplicationExitCall && e.CloseReason != CloseReason.WindowsShutDown)
                 {
                     e.Cancel = true;
                 }

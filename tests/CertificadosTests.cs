@@ -77,11 +77,14 @@ namespace ZaldeRix.Tests
                 string resultado = principal.FindCertificadoBySerialNumber(serie, "7", "../x.pfx", "clave1", "1");
                 Assert.EndsWith("el nombre del fichero no es válido.", resultado);
                 Assert.False(File.Exists(Path.GetFullPath(Path.Combine(@"C:\Alsanex\\_Certificados_pfx\\", "../x.pfx"))));
+
+                Program.cierreDirecotZaldeRix2 = "no";
+                Assert.EndsWith("el nombre del fichero no es válido.", new ZaldeRix2().FindCertificadoBySerialNumber(serie, "7", "../x.pfx", "clave1", "2"));
             });
         }
 
         [Fact]
-        public void ZaldeRix2InstalaDesdeSuDireccionHttp()
+        public void ZaldeRix2InstalaDesdeSuDireccionHttps()
         {
             Ui.Run(() =>
             {

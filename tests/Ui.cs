@@ -51,7 +51,7 @@ namespace ZaldeRix.Tests
         }
 
         // Contesta el próximo diálogo modal (MessageBox, SaveFileDialog) desde dentro de su bucle de mensajes.
-        public static void Contestar(Action<Form> respuesta)
+        public static System.Windows.Forms.Timer Contestar(Action<Form> respuesta)
         {
             System.Windows.Forms.Timer temporizador = new System.Windows.Forms.Timer { Interval = 100 };
             temporizador.Tick += (s, e) =>
@@ -64,6 +64,7 @@ namespace ZaldeRix.Tests
                 }
             };
             temporizador.Start();
+            return temporizador;
         }
 
         // Texto del MessageBox de Mono (campo privado de su formulario).

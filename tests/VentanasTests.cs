@@ -72,6 +72,28 @@ namespace ZaldeRix.Tests
         }
 
         [Fact]
+        public void MensajeNetUkcboxArrancaUkcBoxConUnArgumentoPorValor()
+        {
+            // UkcBox.exe de prueba que escribe sus argumentos; Mono comprueba la ruta tal cual y ejecuta la de barras /.
+            string ukcBox = @"C:\Alsanex\UkcBox\UkcBox.exe", argumentos = Path.GetFullPath("argumentos_ukcbox.txt");
+            File.Delete(argumentos);
+            Directory.CreateDirectory("C:/Alsanex/UkcBox");
+            File.WriteAllText("C:/Alsanex/UkcBox/UkcBox.exe", "#!/bin/sh\nprintf '%s\\n' \"$@\" > " + argumentos + "\n");
+            Process.Start("chmod", "+x C:/Alsanex/UkcBox/UkcBox.exe").WaitForExit();
+            File.Copy("C:/Alsanex/UkcBox/UkcBox.exe", ukcBox, true);
+            Ui.Run(() =>
+            {
+                AbrirPrincipal();
+                ZaldeRix.webView21.Actuar("{\"key\":\"net_ukcbox\",\"Admin_estate_id\":\"7\",\"File\":\"mi empresa.pfx\",\"Pass_file\":\"clave 1\",\"Url\":\"https://app.accounting.example/ukc\",\"Cn\":\"op 5\"}");
+                for (int i = 0; i < 50 && !File.Exists(argumentos); i++)
+                    Ui.Esperar(100);
+            });
+            Directory.Delete("C:", true);
+            File.Delete(ukcBox);
+            Assert.Equal(new[] { "7", "mi empresa.pfx", "clave 1", "https://app.accounting.example/ukc", "op 5" }, File.ReadAllLines(argumentos));
+        }
+
+        [Fact]
         public void AccesoDenegadoVaAlLogoutYBorraElPerfil()
         {
             Ui.Run(() =>
@@ -97,6 +119,15 @@ namespace ZaldeRix.Tests
                 ZaldeRix2.webView22.Actuar("https://main.example/");
                 Ui.Esperar();
                 Assert.False(Directory.Exists(perfil));
+                Assert.True(segunda.IsDisposed);
+
+                // Si el perfil no se puede borrar, la ventana se cierra igual, sin volver a preguntar.
+                segunda = AbrirZaldeRix2();
+                Directory.Delete(ZaldeRix2.webView22.CoreWebView2.Environment.UserDataFolder, true);
+                System.Windows.Forms.Timer pregunta = Ui.Contestar(dialogo => dialogo.DialogResult = DialogResult.No);
+                ZaldeRix2.webView22.Actuar("https://main.example/");
+                Ui.Esperar();
+                pregunta.Dispose();
                 Assert.True(segunda.IsDisposed);
             });
         }
@@ -142,6 +173,10 @@ namespace ZaldeRix.Tests
                 Assert.True(ZaldeRix.webView21.CoreWebView2.IsDefaultDownloadDialogOpen);
                 Teclas(ZaldeRix.webView21, "ctrl+j");
                 Assert.False(ZaldeRix.webView21.CoreWebView2.IsDefaultDownloadDialogOpen);
+
+                AbrirZaldeRix2();
+                Teclas(ZaldeRix2.webView22, "ctrl+j");
+                Assert.True(ZaldeRix2.webView22.CoreWebView2.IsDefaultDownloadDialogOpen);
             });
         }
 
@@ -240,6 +275,7 @@ namespace ZaldeRix.Tests
                 principal.Close();
                 Ui.Esperar();
                 Assert.False(Directory.Exists(perfil));
+                Assert.True(principal.IsDisposed);
             });
         }
 
