@@ -26,7 +26,7 @@ namespace ZaldeRix
         public static string WebView2_Runtime_version = "";
         public static string userDataFolder1 = "";
         public static string userDataFolder2 = "";
-        public static string cierreDirecotZaldeRix2 = "no";
+        public static string cierreDirectoZaldeRix2 = "no";
 
         public static string url_tickets = "";
         public static string url_mail = "";

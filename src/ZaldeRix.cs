@@ -675,7 +675,7 @@ namespace ZaldeRix
                 }
                 // La carpeta de los datos temporales no se está usando por el navegador ya se puede borrar
                 System.IO.Directory.Delete(_userDataFolder, true);
-                Program.cierreDirecotZaldeRix2 = "si";
+                Program.cierreDirectoZaldeRix2 = "si";
             }
             catch (Exception)
             {

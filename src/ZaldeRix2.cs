@@ -557,13 +557,13 @@ namespace ZaldeRix
 
                 System.IO.Directory.Delete(profileWEBVIEW, true);
 
-                Program.cierreDirecotZaldeRix2 = "si";
+                Program.cierreDirectoZaldeRix2 = "si";
                 Program.userDataFolder2 = "";
                 this.Close();
             }
             catch (Exception)
             {
-                Program.cierreDirecotZaldeRix2 = "si";
+                Program.cierreDirectoZaldeRix2 = "si";
                 this.Close();
             }
         }
@@ -719,7 +719,7 @@ namespace ZaldeRix
 
         private void ZaldeRix2_FormClosing(object sender, FormClosingEventArgs e)
         {
-            if (Program.cierreDirecotZaldeRix2 == "no")
+            if (Program.cierreDirectoZaldeRix2 == "no")
             {
                 if (e.CloseReason == CloseReason.UserClosing)
                 {

@@ -78,7 +78,7 @@ namespace ZaldeRix.Tests
                 Assert.EndsWith("el nombre del fichero no es válido.", resultado);
                 Assert.False(File.Exists(Path.GetFullPath(Path.Combine(@"C:\Alsanex\\_Certificados_pfx\\", "../x.pfx"))));
 
-                Program.cierreDirecotZaldeRix2 = "no";
+                Program.cierreDirectoZaldeRix2 = "no";
                 Assert.EndsWith("el nombre del fichero no es válido.", new ZaldeRix2().FindCertificadoBySerialNumber(serie, "7", "../x.pfx", "clave1", "2"));
             });
         }
@@ -88,7 +88,7 @@ namespace ZaldeRix.Tests
         {
             Ui.Run(() =>
             {
-                Program.cierreDirecotZaldeRix2 = "no";
+                Program.cierreDirectoZaldeRix2 = "no";
                 ZaldeRix2 segunda = new ZaldeRix2();
                 string fichero = Guid.NewGuid().ToString("N") + ".pfx";
                 string serie = Pfx("app.example", fichero);

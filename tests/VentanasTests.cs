@@ -22,7 +22,7 @@ namespace ZaldeRix.Tests
 
         static ZaldeRix2 AbrirZaldeRix2()
         {
-            Program.cierreDirecotZaldeRix2 = "no";
+            Program.cierreDirectoZaldeRix2 = "no";
             ZaldeRix2 segunda = new ZaldeRix2();
             segunda.Show();
             Ui.Esperar();
