@@ -110,11 +110,11 @@ namespace ZaldeRix
         {
             base.OnHandleCreated(e);
 
-            IntPtr m = GetSystemMenu(this.Handle, false);
+            IntPtr hMenu = GetSystemMenu(this.Handle, false);
 
-            AppendMenu(m, MF_SEPARATOR, 0, string.Empty);
-            AppendMenu(m, MF_STRING, SYSMENU_INSTANCIA, "&ZaldeRix (Ctrl+1)");
-            AppendMenu(m, MF_STRING, SYSMENU_DESCARGAS, "&Descargas (Ctrl+J)");
+            AppendMenu(hMenu, MF_SEPARATOR, 0, string.Empty);
+            AppendMenu(hMenu, MF_STRING, SYSMENU_INSTANCIA, "&ZaldeRix (Ctrl+1)");
+            AppendMenu(hMenu, MF_STRING, SYSMENU_DESCARGAS, "&Descargas (Ctrl+J)");
         }
 
         protected override void WndProc(ref Message m)
@@ -205,9 +205,9 @@ namespace ZaldeRix
 
                 if (System.IO.File.Exists("C:\\Alsanex\\BoxFirma\\install_ukcBox.exe"))
                 {
-                    Process videoProcess = Process.Start("C:\\Alsanex\\" + "\\BoxFirma\\" + "\\install_ukcbox.exe");
+                    Process instalador = Process.Start("C:\\Alsanex\\" + "\\BoxFirma\\" + "\\install_ukcbox.exe");
 
-                    videoProcess.WaitForExit();
+                    instalador.WaitForExit();
 
 
 
@@ -350,13 +350,13 @@ namespace ZaldeRix
                     if (passedFormEditor != null)
                     {
                         // En caso de encontrarla, la probamos para evitar que sea null y le pasamos el foco
-                        Editor frmMN = (Application.OpenForms["Editor"] as Editor);
+                        Editor frmEditor = (Application.OpenForms["Editor"] as Editor);
 
-                        if (frmMN != null)
+                        if (frmEditor != null)
                         {
                             // Le pasamos el foco a la clase Principal en caso de que no lo tenga
-                            frmMN.Focus();
-                            frmMN.WindowState = FormWindowState.Maximized;
+                            frmEditor.Focus();
+                            frmEditor.WindowState = FormWindowState.Maximized;
                         }
                     }
                     else
@@ -374,13 +374,13 @@ namespace ZaldeRix
                     if (passedFormTickets != null)
                     {
                         // En caso de encontrarla, la probamos para evitar que sea null y le pasamos el foco
-                        Tickets frmMN = (Application.OpenForms["Tickets"] as Tickets);
+                        Tickets frmTickets = (Application.OpenForms["Tickets"] as Tickets);
 
-                        if (frmMN != null)
+                        if (frmTickets != null)
                         {
                             // Le pasamos el foco a la clase Principal en caso de que no lo tenga
-                            frmMN.Focus();
-                            frmMN.WindowState = FormWindowState.Maximized;
+                            frmTickets.Focus();
+                            frmTickets.WindowState = FormWindowState.Maximized;
                         }
                     }
                     else
@@ -491,13 +491,13 @@ namespace ZaldeRix
 
         private void webView22_NavigationStarting(object sender, CoreWebView2NavigationStartingEventArgs e)
         {
-            ZaldeRix2 frmCONT = (Application.OpenForms["ZaldeRix2"] as ZaldeRix2);
+            ZaldeRix2 frmZaldeRix2 = (Application.OpenForms["ZaldeRix2"] as ZaldeRix2);
 
-            if (frmCONT != null)
+            if (frmZaldeRix2 != null)
             {
                 // Le pasamos el foco a la clase Principal en caso de que no lo tenga
-                frmCONT.Focus();
-                frmCONT.Text = "ZaldeRix2 ("+Program.version+"). Runtime("+Program.WebView2_Runtime_version+")";
+                frmZaldeRix2.Focus();
+                frmZaldeRix2.Text = "ZaldeRix2 ("+Program.version+"). Runtime("+Program.WebView2_Runtime_version+")";
             }
             string source = e.Uri.ToString();
             if (source == "https://app.example/usermgmt/Users/accessDenied")
@@ -536,18 +536,18 @@ namespace ZaldeRix
             Debug.WriteLine("estoy en salir_borrar_profile");
             try
             {
-                uint webviewOut = webView22.CoreWebView2.BrowserProcessId;
-                string profileWEBVIEW = webView22.CoreWebView2.Environment.UserDataFolder;
-                int time_1 = 10;
+                uint _processId = webView22.CoreWebView2.BrowserProcessId;
+                string _userDataFolder = webView22.CoreWebView2.Environment.UserDataFolder;
+                int time = 10;
                 this.Cursor = Cursors.WaitCursor;
                 webView22.Dispose();
                 
                 try
                 {
-                    while (Process.GetProcessById(Convert.ToInt32(webviewOut)) != null && time_1 < 15000)
+                    while (Process.GetProcessById(Convert.ToInt32(_processId)) != null && time < 15000)
                     {
                         Thread.Sleep(10);
-                        time_1 = time_1 + 10;
+                        time = time + 10;
                     }
                 }
                 catch
@@ -555,7 +555,7 @@ namespace ZaldeRix
 
                 }
 
-                System.IO.Directory.Delete(profileWEBVIEW, true);
+                System.IO.Directory.Delete(_userDataFolder, true);
 
                 Program.cierreDirectoZaldeRix2 = "si";
                 Program.userDataFolder2 = "";
@@ -590,13 +590,13 @@ namespace ZaldeRix
                     Stream fileStream;
                     // get_Downloads is used because 'Downloads Folder doesn't have a well-known folder path on Windows.
                     // https://docs.microsoft.com/en-us/dotnet/api/system.environment.specialfolder
-                    string fulPath = KnownFolders.Downloads.Path;
+                    string userDownloads = KnownFolders.Downloads.Path;
                     SaveFileDialog saveFileDialog = new SaveFileDialog();
 
                     saveFileDialog.Filter = "All files (*.*)|*.*";
                     saveFileDialog.FilterIndex = 2;
                     saveFileDialog.RestoreDirectory = true;
-                    saveFileDialog.InitialDirectory = fulPath;
+                    saveFileDialog.InitialDirectory = userDownloads;
 
                     string ResultFileName = Path.GetFileName(args.ResultFilePath);
                     saveFileDialog.FileName = ResultFileName;
