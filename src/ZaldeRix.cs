@@ -23,8 +23,6 @@ namespace ZaldeRix
         const int MF_STRING = 0x0;
         const int MF_SEPARATOR = 0x800;
 
-        private System.Windows.Forms.SaveFileDialog saveFileDialog1;
-
         //Create the Edge Browser control
         public static WebView2 webView21;
 
@@ -165,7 +163,6 @@ namespace ZaldeRix
                     saveFileDialog1.InitialDirectory = userDownloads;
                     string Nombrefichero = Path.GetFileName(args.ResultFilePath);
                     saveFileDialog1.FileName = Nombrefichero;
-                    string Nombrefich = "";
                     string ruta = "";
                     DialogResult result = saveFileDialog1.ShowDialog();
                     if (result == DialogResult.OK)
@@ -175,7 +172,6 @@ namespace ZaldeRix
                             Stream fileStream;
                             if ((fileStream = saveFileDialog1.OpenFile()) != null)
                             {
-                                Nombrefich = Path.GetFileName(saveFileDialog1.FileName);
                                 ruta = Path.GetFullPath((saveFileDialog1.FileName));
                                 //open file
                                 args.ResultFilePath = ruta;

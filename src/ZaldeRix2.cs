@@ -249,8 +249,7 @@ namespace ZaldeRix
 
         private void WebView22_WebMessageReceived(object sender, CoreWebView2WebMessageReceivedEventArgs e)
         {
-            string json = e.WebMessageAsJson;
-            JsonObject jsonData = JsonConvert.DeserializeObject<JsonObject>(json);
+            JsonObject jsonData = JsonConvert.DeserializeObject<JsonObject>(e.WebMessageAsJson);
             System.Diagnostics.Debug.WriteLine(jsonData.key);
 
             //CERTIFICADOS
@@ -476,11 +475,11 @@ namespace ZaldeRix
                     break;
                 case "net_variables":
                     MessageBox.Show("VARIABLES NET" +
-                        "" + Environment.NewLine + Environment.NewLine +
-                        "version: " + Program.version + "" + Environment.NewLine +
-                        "admin_estate_id: " + Program.admin_estate_id + "" + Environment.NewLine +
-                        "admin_estate_user_id: " + Program.admin_estate_user_id + "" + Environment.NewLine +
-                        "user_id: " + Program.user_id + "" + Environment.NewLine 
+                        Environment.NewLine + Environment.NewLine +
+                        "version: " + Program.version + Environment.NewLine +
+                        "admin_estate_id: " + Program.admin_estate_id + Environment.NewLine +
+                        "admin_estate_user_id: " + Program.admin_estate_user_id + Environment.NewLine +
+                        "user_id: " + Program.user_id + Environment.NewLine 
                         );
                     break;
 
@@ -504,8 +503,7 @@ namespace ZaldeRix
             {
                 webView22.Source = new Uri("https://app.example/logout/", UriKind.Absolute);
             }
-            var prop_url = "https://portal.example/";
-            if (source == prop_url)
+            if (source == "https://portal.example/")
             {
                 
                 salir_borrar_profile();
@@ -601,7 +599,6 @@ namespace ZaldeRix
                     string ResultFileName = Path.GetFileName(args.ResultFilePath);
                     saveFileDialog.FileName = ResultFileName;
 
-                    string fic_descarga_solo_nombre = "";
                     string filePath = "";
 
                     if (saveFileDialog.ShowDialog() == DialogResult.OK)
@@ -611,7 +608,6 @@ namespace ZaldeRix
                             if ((fileStream = saveFileDialog.OpenFile()) != null)
                             {
 
-                                fic_descarga_solo_nombre = Path.GetFileName(saveFileDialog.FileName);
                                 filePath = Path.GetFullPath(saveFileDialog.FileName);
                                 args.ResultFilePath = filePath;
                                 fileStream.Close();
@@ -728,7 +724,7 @@ namespace ZaldeRix
                     if (dialogResult == DialogResult.Yes)
                     {
                         e.Cancel = true;
-                        if (Program.internet == true)
+                        if (Program.internet)
                         {
                             webView22.CoreWebView2.ExecuteScriptAsync("$('#btnCerrarNet').click()");
                         }
