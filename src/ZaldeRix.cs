@@ -235,17 +235,17 @@ namespace ZaldeRix
             Form ZaldeRix2Activated = Application.OpenForms.OfType<Form>().Where(pre => pre.Name == "ZaldeRix2").SingleOrDefault();
             if (ZaldeRix2Activated != null)
             {
-                var ct2 = Application.OpenForms["ZaldeRix2"];
-                if (ct2 != null)
+                var ZaldeRix2Instancia = Application.OpenForms["ZaldeRix2"];
+                if (ZaldeRix2Instancia != null)
                 {
-                    ct2.Focus();
-                    ct2.Show();
+                    ZaldeRix2Instancia.Focus();
+                    ZaldeRix2Instancia.Show();
                 }
             }
             else
             {
-                ZaldeRix2 ct2 = new ZaldeRix2();
-                ct2.Show();
+                ZaldeRix2 ZaldeRix2Instancia = new ZaldeRix2();
+                ZaldeRix2Instancia.Show();
             }
         }
 
@@ -263,10 +263,10 @@ namespace ZaldeRix
                 ShowWindow(this.Handle, 1);
                 SetForegroundWindow(this.Handle);
                 
-                var ct = Application.OpenForms["ZaldeRix"] as ZaldeRix;
-                if (ct != null)
+                var ZaldeRixInstancia = Application.OpenForms["ZaldeRix"] as ZaldeRix;
+                if (ZaldeRixInstancia != null)
                 {
-                    ct.Focus();
+                    ZaldeRixInstancia.Focus();
                 }
             }
             else
