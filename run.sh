@@ -1,7 +1,7 @@
 #!/usr/bin/env bash
 # Construye ZaldeRix y lo arranca (./run.sh start) o pasa sus pruebas (./run.sh test) en Linux, bajo Mono,
 # con los sustitutos de stubs/ en su sitio: user32 y WebView2 (en la construcción), el servidor sustituto
-# con su CA local (proxy de http_proxy/https_proxy) y Xvfb cuando no hay DISPLAY.
+# con su CA local (proxy de http_proxy/https_proxy) y Xvfb cuando no hay DISPLAY o no se puede abrir.
 set -euo pipefail
 raiz=$(cd "$(dirname "$0")" && pwd)
 estado=$raiz/.run
@@ -37,7 +37,7 @@ trap 'kill $procesos 2>/dev/null || true' EXIT
 rm -f "$estado/puerto" "$estado/pantalla"
 python3 "$raiz/stubs/server/server.py" "$servidor" "$estado/servidor.pem" "$estado/servidor.key" "$estado/puerto" &
 procesos="$procesos $!"
-if [ -z "${DISPLAY:-}" ]; then
+if [ -z "${DISPLAY:-}" ] || ! xdotool getdisplaygeometry >/dev/null 2>&1; then
     Xvfb -displayfd 3 -screen 0 1280x800x24 3>"$estado/pantalla" 2>/dev/null &
     procesos="$procesos $!"
     while [ ! -s "$estado/pantalla" ]; do sleep 0.1; done
