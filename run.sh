@@ -37,7 +37,7 @@ trap 'kill $procesos 2>/dev/null || true' EXIT
 rm -f "$estado/puerto" "$estado/pantalla"
 python3 "$raiz/stubs/server/server.py" "$servidor" "$estado/servidor.pem" "$estado/servidor.key" "$estado/puerto" &
 procesos="$procesos $!"
-if [ -z "${DISPLAY:-}" ] || ! xdotool getdisplaygeometry >/dev/null 2>&1; then
+if ! xdotool getdisplaygeometry >/dev/null 2>&1; then
     Xvfb -displayfd 3 -screen 0 1280x800x24 3>"$estado/pantalla" 2>/dev/null &
     procesos="$procesos $!"
     while [ ! -s "$estado/pantalla" ]; do sleep 0.1; done
